@@ -48,8 +48,10 @@ namespace Tests
         [Fact]
         public void DesEncryptStringGivesTheSameCipherAsEncrypt()
         {
-            string cipher = new DESEncrypt().EncryptString("courier", "k3y-2024");
-            Assert.Equal(Convert.FromBase64String(Util.Encrypt("courier", "k3y-2024")), Encoding.Unicode.GetBytes(cipher));
+            // This cipher holds a lone UTF-16 surrogate, which a Unicode string would lose.
+            string cipher = new DESEncrypt().EncryptString("courier 5551234", "k3y-2024");
+            Assert.Equal(Util.Encrypt("courier 5551234", "k3y-2024"), cipher);
+            Assert.Equal("courier 5551234", Util.Decrypt(cipher, "k3y-2024"));
         }
 
         [Fact]
@@ -82,6 +84,12 @@ namespace Tests
             Util.EncryptFile(plain, encrypted, "pass word");
             Assert.True(Util.DecryptFile(encrypted, decrypted, "pass word"));
             Assert.Equal(data, File.ReadAllBytes(decrypted));
+
+            // Over a longer existing file, nothing of the old content may stay behind.
+            string longer = Temp(new byte[data.Length * 2]);
+            Util.EncryptFile(plain, longer, "pass word");
+            Assert.Equal(new FileInfo(encrypted).Length, new FileInfo(longer).Length);
+            Assert.True(Util.DecryptFile(longer, decrypted, "pass word"));
         }
 
         [Fact]

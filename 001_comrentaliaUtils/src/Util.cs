@@ -120,7 +120,7 @@ namespace com.rentalia.Utils
             {
 
                 // get output file that we are writing to
-                using (FileStream outFS = File.OpenWrite(outFile))
+                using (FileStream outFS = File.Create(outFile))
                 {
 
                     //get inFile size
@@ -367,7 +367,7 @@ namespace com.rentalia.Utils
             memStream.Close();
 
 
-            return EncodingMode.GetString(result);
+            return Convert.ToBase64String(result);
         }
 
     }
