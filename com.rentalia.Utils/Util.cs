@@ -45,12 +45,12 @@ namespace com.rentalia.Utils
 
         public static string Encrypt(string datastr,string keystr)
         {
-            byte[] privatekey = System.Text.Encoding.ASCII.GetBytes("24201209");
+            byte[] iv = System.Text.Encoding.ASCII.GetBytes("24201209");
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
             byte[] key = System.Text.Encoding.ASCII.GetBytes(keystr);
             byte[] data = System.Text.Encoding.Unicode.GetBytes(datastr);
             MemoryStream ms = new MemoryStream();
-            CryptoStream encStream = new CryptoStream(ms, des.CreateEncryptor(key, privatekey), CryptoStreamMode.Write);
+            CryptoStream encStream = new CryptoStream(ms, des.CreateEncryptor(key, iv), CryptoStreamMode.Write);
             encStream.Write(data, 0, data.Length);
             encStream.FlushFinalBlock();
             return Convert.ToBase64String(ms.ToArray());
@@ -65,12 +65,12 @@ namespace com.rentalia.Utils
         /// <returns></returns>
         public static string Decrypt(string datastr, string keystr) 
         {
-            byte[] privatekey = System.Text.Encoding.ASCII.GetBytes("24201209");
+            byte[] iv = System.Text.Encoding.ASCII.GetBytes("24201209");
             byte[] data = Convert.FromBase64String(datastr);
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
             byte[] key = System.Text.Encoding.ASCII.GetBytes(keystr);
             MemoryStream ms = new MemoryStream();
-            CryptoStream decStream = new CryptoStream(ms, des.CreateDecryptor(key, privatekey), CryptoStreamMode.Write);
+            CryptoStream decStream = new CryptoStream(ms, des.CreateDecryptor(key, iv), CryptoStreamMode.Write);
             decStream.Write(data, 0, data.Length);
             decStream.FlushFinalBlock();
             return System.Text.Encoding.Unicode.GetString(ms.ToArray());
@@ -353,17 +353,17 @@ namespace com.rentalia.Utils
         public string EncryptString(string str,string key)
         {
             EncryptKey = key;
-            byte[] privatekey = System.Text.Encoding.ASCII.GetBytes(iv);
+            byte[] bIV = System.Text.Encoding.ASCII.GetBytes(iv);
             byte[] bKey = System.Text.Encoding.ASCII.GetBytes(EncryptKey);
-            byte[] unIV = EncodingMode.GetBytes(str);
+            byte[] bData = EncodingMode.GetBytes(str);
             byte[] result;
-            ICryptoTransform desEncrypt = des.CreateEncryptor(bKey, privatekey);
+            ICryptoTransform desEncrypt = des.CreateEncryptor(bKey, bIV);
             MemoryStream memStream = new MemoryStream();
-            CryptoStream cyptoStream = new CryptoStream(memStream, desEncrypt, CryptoStreamMode.Write);
-            cyptoStream.Write(unIV, 0, unIV.Length);
-            cyptoStream.FlushFinalBlock();
+            CryptoStream cryptoStream = new CryptoStream(memStream, desEncrypt, CryptoStreamMode.Write);
+            cryptoStream.Write(bData, 0, bData.Length);
+            cryptoStream.FlushFinalBlock();
             result = memStream.ToArray();
-            cyptoStream.Close();
+            cryptoStream.Close();
             memStream.Close();
 
 
