@@ -127,7 +127,6 @@ namespace com.rentalia.Utils
                     long inFileSize = inFS.Length;
                     byte[] buffer = new byte[BUFFER_SIZE];
                     int readBytes = -1;
-                    int writeBytes = 0;
 
                     // Generate random IV and salt
                     byte[] IV = GenerateRandomBytes(16);
@@ -161,7 +160,6 @@ namespace com.rentalia.Utils
                                 encStream.Write(buffer, 0, readBytes);
                                 // feed hash algorithm
                                 hashStream.Write(buffer, 0, readBytes);
-                                writeBytes += readBytes;
                             }
                             // stop feeding iHash
                             hashStream.Flush();
@@ -191,11 +189,9 @@ namespace com.rentalia.Utils
 
                     using (FileStream outFS = File.Create(outFile))
                     {
-                        long inFileSize = inFS.Length;
                         byte[] buffer = new byte[BUFFER_SIZE];
                         int readBytes = -1;
                         int writeBytes = 0;
-                        int blockCount = 0;
                         byte[] IV = new byte[16];
                         inFS.Read(IV, 0, 16);
 
@@ -204,8 +200,6 @@ namespace com.rentalia.Utils
 
                         SymmetricAlgorithm sma = CreateRijndael(password, salt);
                         sma.IV = IV;
-
-                        blockCount = 32;
 
                         long outFileSize = -1;
 
@@ -225,7 +219,7 @@ namespace com.rentalia.Utils
 
                                 long numReads = outFileSize / BUFFER_SIZE;
 
-                                long slack = (long)outFileSize % BUFFER_SIZE;
+                                long slack = outFileSize % BUFFER_SIZE;
 
 
                                 for (int i = 0; i < numReads; ++i)
@@ -234,7 +228,6 @@ namespace com.rentalia.Utils
                                     outFS.Write(buffer, 0, readBytes);
                                     // feed hash algorithm
                                     hashStream.Write(buffer, 0, readBytes);
-                                    blockCount += readBytes;
                                     writeBytes += readBytes;
                                 }
 
@@ -244,7 +237,6 @@ namespace com.rentalia.Utils
                                     outFS.Write(buffer, 0, readBytes);
                                     // feed hash algorithm
                                     hashStream.Write(buffer, 0, readBytes);
-                                    blockCount += readBytes;
                                     writeBytes += readBytes;
                                 }
 
